@@ -65,6 +65,7 @@ namespace InstallHelper
             {
                 sProcess.StartInfo.FileName = GetAccessEnginePathAndName();
                 sProcess.StartInfo.Arguments = "/quiet";
+                sProcess.Exited += InstallerProcessExited;
                 sProcess.Start();
                 sProcess.EnableRaisingEvents = true;
             }
@@ -103,10 +104,10 @@ namespace InstallHelper
         private string GetAccessEnginePathAndName()
         {
             var directory = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            var index = directory.LastIndexOf('\\');
+            var index = directory.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
             directory = directory.Substring(0, index);
 
-            var componentFile = directory + "\\" + AccessComponentFile;
+            var componentFile = directory + System.IO.Path.DirectorySeparatorChar + AccessComponentFile;
 
             return componentFile;
         }
