@@ -82,6 +82,7 @@ namespace InstallHelper
         /// <param name="e">The <see cref="EventArgs"/> instance containing the event data.</param>
         private void InstallerProcessExited(object sender, EventArgs e)
         {
+            ((System.Diagnostics.Process)sender).Dispose();
             var componentFile = GetAccessEnginePathAndName();
 
             if (System.IO.File.Exists(componentFile))

@@ -47,7 +47,7 @@ namespace InstallHelper.Helper
                     return false;
                 }
 
-                if (currentUiCulture.ToLower().Contains("de"))
+                if (currentUiCulture.ToLower().StartsWith("de"))
                 {
                     return true;
                 }

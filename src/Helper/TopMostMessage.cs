@@ -22,7 +22,7 @@ namespace InstallHelper.Helper
             tmpForm.StartPosition = FormStartPosition.Manual;
 
             Rectangle rect = SystemInformation.VirtualScreen;
-            tmpForm.Location = new Point(rect.Bottom + 10, rect.Right + 10);
+            tmpForm.Location = new Point(rect.Right + 10, rect.Bottom + 10);
             tmpForm.Show();
             tmpForm.Focus();
             tmpForm.BringToFront();
