@@ -108,9 +108,7 @@ namespace InstallHelper
             var index = directory.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
             directory = directory.Substring(0, index);
 
-            var componentFile = directory + System.IO.Path.DirectorySeparatorChar + AccessComponentFile;
-
-            return componentFile;
+            return directory + System.IO.Path.DirectorySeparatorChar + AccessComponentFile;
         }
 
         /// <summary>
@@ -182,9 +180,7 @@ namespace InstallHelper
             var bResult1 = GrantFullAccessToFolder(sFolder, securityIdentifier);
             var bResult2 = GrantFullAccessToFolder(sFolder, securityIdentifier2);
 
-            var bResult = bResult1 & bResult2;
-
-            return bResult;
+            return bResult1 & bResult2;
         }
 
         /// <summary>
